@@ -41,7 +41,7 @@ namespace MEARunner
                 {
                     if (C1ZipFile.IsZipFile(file.FullName))
                     {
-                        string extractedPath = PathHelper.GetUpdateTempPath() + "\\" + Path.GetFileNameWithoutExtension(file.Name);
+                        string extractedPath = Path.Combine(PathHelper.GetUpdateTempPath(), Path.GetFileNameWithoutExtension(file.Name));
                         new C1ZipFile(file.FullName).Entries.ExtractFolder(extractedPath);
 
                         try

@@ -7,7 +7,7 @@ namespace POPs_UpdateMiddleEast.Classes
     {
         public static string GetPOPsExecutablePath()
         {
-            return AppDomain.CurrentDomain.BaseDirectory + "\\POPsRestaurant.exe";
+            return Path.Combine(GetPOPsFolder(), "POPsRestaurant.exe");
         }
 
         public static string GetPOPsFolder()

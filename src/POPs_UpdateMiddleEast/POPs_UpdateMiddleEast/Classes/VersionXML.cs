@@ -12,7 +12,7 @@ namespace POPs_UpdateMiddleEast.Classes
 
         public VersionXML(string xmlString)
         {
-            string path = Path.GetTempPath() + "\\xmlTemp.xml";
+            string path = Path.Combine(Path.GetTempPath(), "xmlTemp.xml");
             File.WriteAllText(path, xmlString);
             XmlDoc = new XmlDocument();
             XmlDoc.XmlResolver = null;
