@@ -46,7 +46,7 @@ namespace MEARunner
 
                         try
                         {
-                            if (file.Name.StartsWith("FILES") || file.Name == Path.GetFileName(PathHelper.GetTempPathZip_PopsRestuarant()))
+                            if (file.Name.StartsWith("FILES") || file.Name == Path.GetFileName(PathHelper.GetTempPathZip_PopsRestaurant()))
                             {
                                 CopyDirectoryContent(extractedPath, PathHelper.GetPOPsFolder());
                             }

@@ -35,7 +35,7 @@ namespace POPs_UpdateMiddleEast.Classes
             return Path.Combine(GetUpdateTempPath(), "FILES_" + version.ToString() + ".zip");
         }
 
-        public static string GetTempPathZip_PopsRestuarant()
+        public static string GetTempPathZip_PopsRestaurant()
         {
             return Path.Combine(GetUpdateTempPath(), "POPsRestaurant.zip");
         }
